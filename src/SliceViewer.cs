@@ -242,6 +242,17 @@ namespace Volume_Visualization
                 scaled[i] = 0;
             }
 
+            renderTexture(scaled, texDim, winWidth, winHeight, ratio);
+
+            return true;
+        }
+
+        /// <summary>
+        /// Draws a square RGB texture, texDim texels a side, centred in the current OpenGL
+        /// context at ratio screen pixels a texel.
+        /// </summary>
+        public static void renderTexture(byte[] scaled, int texDim, int winWidth, int winHeight, float ratio)
+        {
             GL.glMatrixMode(GL.GL_PROJECTION);
             GL.glLoadIdentity();
             // The ortho volume is the window size divided by the fit ratio. One texel is then
@@ -283,8 +294,6 @@ namespace Volume_Visualization
             GL.glEnd();
 
             GL.glFlush();
-
-            return true;
         }
     }
 }
