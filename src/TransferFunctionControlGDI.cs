@@ -149,8 +149,9 @@ namespace Volume_Visualization
 
 		/// <summary>
 		/// Inserts a new region, 5 pixels wide, before the first region that starts to the right of
-		/// x. The region is appended when none does, and an appended region is only 2 pixels wide.
-		/// Returns the index of the new region's right edge.
+		/// x. The region is appended when none does, and an appended region is only 2 pixels wide,
+		/// ending at the last pixel at most (pixel Width maps past the last value). Returns the
+		/// index of the new region's right edge.
 		/// </summary>
 		private int InsertColorRegion(int x)
 		{
@@ -180,9 +181,9 @@ namespace Volume_Visualization
 				}
 			}
 			colorPointsScreen.Add(x);
-			colorPointsScreen.Add(x+2);
+			colorPointsScreen.Add(Math.Min(x+2, Width - 1));
 			colorPoints.Add(ScreenToValues(x));
-			colorPoints.Add(ScreenToValues(x+2));
+			colorPoints.Add(ScreenToValues(Math.Min(x+2, Width - 1)));
 			colors.Add(currentColor);
 			return colorPointsScreen.Count - 1;
 		}
@@ -362,6 +363,22 @@ namespace Volume_Visualization
 			// write points to function
 			updateTransferFunction();
 			CalculateHistogram();
+		}
+
+		/// <summary>
+		/// Counts the voxels of each data value into the histogram and redraws its image.
+		/// </summary>
+		private void CalculateHistogram()
+		{
+			histogram = new int[densityRange];
+			histogramMax = 0;
+			foreach (ushort value in volumeInstance.data)
+			{
+				histogram[value]++;
+				if (histogram[value] > histogramMax)
+					histogramMax = histogram[value];
+			}
+			CalculateHistogramImage();
 		}
 
 		private void CalculateHistogramImage()
@@ -716,6 +733,88 @@ namespace Volume_Visualization
 				this.MouseMove -= new System.Windows.Forms.MouseEventHandler(this.TransferFunctionControlGDI_MouseMoveCurvePoint);
 				this.MouseMove -= new System.Windows.Forms.MouseEventHandler(this.TransferFunctionControlGDI_MouseMoveColorPoint);
 				this.MouseMove -= new System.Windows.Forms.MouseEventHandler(this.TransferFunctionControlGDI_MouseMoveColorRegion);
+			}
+		}
+
+		/// <summary>
+		/// Picks the point, edge or region under the mouse the way TransferFunctionControlGDI_MouseMove
+		/// shows it with its cursors. A left click elsewhere inserts a curve point or a colour region
+		/// and picks it, so a drag moves it; a right click opens the context menu.
+		/// </summary>
+		private void TransferFunctionControlGDI_MouseDown(object sender, System.Windows.Forms.MouseEventArgs e)
+		{
+			if (!colorMode)
+			{
+				for (int i = 0; i < curvePointsScreen.Count; i++)
+				{
+					Point cPoint = (Point) curvePointsScreen[i];
+					if ((e.X >= cPoint.X - clickRadius && e.X <= cPoint.X + clickRadius) &&
+						(e.Y >= cPoint.Y - clickRadius && e.Y <= cPoint.Y + clickRadius))
+					{
+						if (e.Button == MouseButtons.Left)
+						{
+							setCurrentCurvePoint(i);
+							this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.TransferFunctionControlGDI_MouseMoveCurvePoint);
+						}
+						// The first and last points stay pinned to the ends of the range.
+						else if (e.Button == MouseButtons.Right && i > 0 && i < curvePointsScreen.Count - 1)
+						{
+							setCurrentCurvePoint(i);
+							contextMenu1.Show(this, new Point(e.X, e.Y));
+						}
+						return;
+					}
+				}
+				if (e.Button == MouseButtons.Left)
+				{
+					int index = InsertCurvePoint(e.X, e.Y);
+					if (index > 0)
+					{
+						setCurrentCurvePoint(index);
+						this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.TransferFunctionControlGDI_MouseMoveCurvePoint);
+					}
+					Invalidate();
+				}
+			}
+			else
+			{
+				for (int i = 0; i < colorPointsScreen.Count; i++)
+				{
+					int cPoint = (int)colorPointsScreen[i];
+					bool onEdge = e.X >= cPoint - clickRadius && e.X <= cPoint + clickRadius;
+					// Past this edge, or in the gap before a region.
+					if (!onEdge && cPoint <= e.X) continue;
+					if (!onEdge && i % 2 == 0) break;
+					int left = i - i % 2;
+					if (e.Button == MouseButtons.Right)
+					{
+						// Both menu items read currentPointIndex as the region's left edge.
+						currentPointIndex = left;
+						contextMenu2.Show(this, new Point(e.X, e.Y));
+					}
+					else if (e.Button == MouseButtons.Left && onEdge)
+					{
+						setCurrentColorPoint(i);
+						this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.TransferFunctionControlGDI_MouseMoveColorPoint);
+					}
+					else if (e.Button == MouseButtons.Left)
+					{
+						// MoveColorRegion moves the region between its neighbours.
+						currentPointIndex = left;
+						currentPoint.X = e.X;
+						leftBoundary = left > 0 ? (int)colorPointsScreen[left - 1] : 0;
+						rightBoundary = left + 2 < colorPointsScreen.Count ? (int)colorPointsScreen[left + 2] : Width - 1;
+						this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.TransferFunctionControlGDI_MouseMoveColorRegion);
+					}
+					return;
+				}
+				if (e.Button == MouseButtons.Left)
+				{
+					// The new region's right edge is picked, so a drag widens it.
+					setCurrentColorPoint(InsertColorRegion(e.X));
+					this.MouseMove += new System.Windows.Forms.MouseEventHandler(this.TransferFunctionControlGDI_MouseMoveColorPoint);
+					Invalidate();
+				}
 			}
 		}
 
