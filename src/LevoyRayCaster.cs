@@ -210,9 +210,11 @@ namespace Volume_Visualization
                     rayStart.add(xStep);
                 }
                 planeStart.add(yStep);
-                // Unlike renderNearest, this method updates progress even in preview mode.
-                progressAccum += progressStepSize;
-                m_progress.Value = (int)progressAccum;
+                if (!m_preview)
+                {
+                    progressAccum += progressStepSize;
+                    m_progress.Value = (int)progressAccum;
+                }
             }
             m_progress.Value = 0;
         }

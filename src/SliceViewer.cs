@@ -31,9 +31,8 @@ namespace Volume_Visualization
             set
             {
                 // The value is in tenths of a percent, so it ranges over 0..1000. With depth 200,
-                // a value of 500 gives index 100. 1000 gives index == depth, which renderSlice
-                // rejects.
-                index = value * depth / 1000;
+                // a value of 500 gives index 100, and 1000 gives the last slice, 199.
+                index = Math.Min(value * depth / 1000, depth - 1);
             }
         }
         /// <summary>
