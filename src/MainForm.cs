@@ -74,9 +74,9 @@ namespace Volume_Visualization
                 return;
             }
             setVolume(vol);
-            // Fires OnFunctionChanged, so the view already holds the new parts.
+            // Fires OnFunctionChanged, which repaints the view, so the view already holds the new
+            // parts.
             transferFunction.SetVolume(vol);
-            view.UpdateAndPaint();
         }
 
         /// <summary>
