@@ -190,9 +190,8 @@ namespace Volume_Visualization
                 texDim = (int) Math.Pow(2, i);
                 if (texDim > max) break;
             }
-            // texDim is never 0 after the loop, because the first pass already sets it to 1. If
-            // max is 2048 or more, the loop ends at 2048 without exceeding max.
-            if (texDim == 0)
+            // If max is more than 2048, the loop ends at 2048, which cannot hold the slice.
+            if (texDim < max)
             {
                 System.Windows.Forms.MessageBox.Show("Volume too big for filtered rendering");
                 return false;

@@ -1,4 +1,5 @@
 using System.Drawing;
+using System.Windows.Forms;
 using Volume_Visualization;
 using Xunit;
 
@@ -30,6 +31,30 @@ namespace VolumeVisualization.Tests
             Assert.Equal(firstPixel, image[2]);
             // The far corner, x = 2, y = 3, z = 4.
             Assert.Equal(78, image[image.Length - 1]);
+        }
+
+        [Fact]
+        public void ASliceLargerThanTheBiggestTextureIsRefused()
+        {
+            // 3000 voxels high: the biggest texture, 2048 texels a side, cannot hold the slice.
+            SliceViewer slicer = new SliceViewer(TestVolume.Read(1, 3000, 1, (x, y, z) => y));
+            slicer.slicePercent = 0;
+            // Closes the message box that renderSlice shows.
+            Timer closer = new Timer();
+            closer.Interval = 200;
+            closer.Tick += delegate
+            {
+                foreach (Form form in Application.OpenForms)
+                {
+                    if (!form.Modal) continue;
+                    form.Close();
+                    break;
+                }
+            };
+            closer.Start();
+
+            Assert.False(slicer.renderSlice(200, 100));
+            closer.Stop();
         }
 
         [Fact]
