@@ -116,15 +116,26 @@ namespace Volume_Visualization
             BinaryReader inputReader = new System.IO.BinaryReader(inputFile);
             int byteCount = (int)(inputFile.Length);
 
-            if (byteCount < 6) return false;
+            if (byteCount < 6)
+            {
+                inputReader.Close();
+                return false;
+            }
 
-            m_xDim = (int)inputReader.ReadUInt16();
-            m_yDim = (int)inputReader.ReadUInt16();
-            m_zDim = (int)inputReader.ReadUInt16();
-            m_diagonal = (new Vector3(m_xDim, m_yDim, m_zDim)).length();
+            int xDim = (int)inputReader.ReadUInt16();
+            int yDim = (int)inputReader.ReadUInt16();
+            int zDim = (int)inputReader.ReadUInt16();
             // Six header bytes plus two bytes per sample; for 2x3x4 that is (24 + 3) * 2 = 54
-            // bytes. Any other file length rejects the file.
-            if (byteCount != ((m_xDim * m_yDim * m_zDim + 3) << 1)) return false;
+            // bytes. Any other file length rejects the file and leaves the volume as it was.
+            if (byteCount != ((xDim * yDim * zDim + 3) << 1))
+            {
+                inputReader.Close();
+                return false;
+            }
+            m_xDim = xDim;
+            m_yDim = yDim;
+            m_zDim = zDim;
+            m_diagonal = (new Vector3(m_xDim, m_yDim, m_zDim)).length();
 
             // Progress advances once per z slice, reaches Maximum after the last slice, and is
             // then reset to zero.

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Windows.Forms;
 using Volume_Visualization;
 using Xunit;
 
@@ -36,16 +35,17 @@ namespace VolumeVisualization.Tests
         [Fact]
         public void ReadFileRefusesFilesOfTheWrongLength()
         {
-            // One sample short, and shorter than the header.
+            // One sample short, and shorter than the header; the volume read before stays.
             string path = TestVolume.Write(3, 2, 4, (x, y, z) => 1);
             byte[] bytes = File.ReadAllBytes(path);
             foreach (int length in new int[] { bytes.Length - 2, 4 })
             {
                 string cut = Path.GetTempFileName();
                 File.WriteAllBytes(cut, bytes.Take(length).ToArray());
-                Volume volume = new Volume();
-                volume.progressBar = new ProgressBar();
+                Volume volume = TestVolume.Read(2, 2, 2, (x, y, z) => 1);
                 Assert.False(volume.readFile(cut));
+                Assert.Equal(2, volume.xDimension);
+                Assert.Equal(new Vector3(2, 2, 2).length(), volume.diagonal);
             }
         }
     }
