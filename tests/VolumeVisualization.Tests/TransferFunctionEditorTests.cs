@@ -29,7 +29,8 @@ namespace VolumeVisualization.Tests
 
             public void ClickAt(int x, int y)
             {
-                Drag(MouseButtons.Left, x, y, x, y);
+                OnMouseDown(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
+                OnMouseUp(new MouseEventArgs(MouseButtons.Left, 1, x, y, 0));
             }
         }
 
