@@ -317,20 +317,20 @@ namespace Volume_Visualization
 
 		/// <summary>
 		/// Only the screen lists change while dragging. The value lists are synced here when the
-		/// mouse is released. currentPointIndex may refer to either kind of list, so each list is
-		/// bounds-checked.
+		/// mouse is released. currentPointIndex refers to the list of the current mode, so only
+		/// that list is synced, and it is bounds-checked.
 		/// </summary>
 		private void MoveFinished()
 		{
-			if (currentPointIndex < curvePoints.Count)
+			if (!colorMode && currentPointIndex < curvePoints.Count)
 			{
 				curvePoints[currentPointIndex] = ScreenToValues((Point)curvePointsScreen[currentPointIndex]);
 			}
-			if (currentPointIndex < colorPoints.Count)
+			if (colorMode && currentPointIndex < colorPoints.Count)
 			{
 				colorPoints[currentPointIndex] = ScreenToValues((int)colorPointsScreen[currentPointIndex]);
 			}
-			if ((currentPointIndex + 1) < colorPoints.Count) 
+			if (colorMode && (currentPointIndex + 1) < colorPoints.Count) 
 			{
 				colorPoints[currentPointIndex + 1] = ScreenToValues((int)colorPointsScreen[currentPointIndex + 1]);
 			}

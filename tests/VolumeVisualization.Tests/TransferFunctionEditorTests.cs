@@ -77,6 +77,23 @@ namespace VolumeVisualization.Tests
         }
 
         [Fact]
+        public void ReleasingACurvePointLeavesTheColourRegionsAlone()
+        {
+            Editor editor = new Editor();
+            editor.colorMode = true;
+            editor.currentColor = Color.Red;
+            editor.ColorFade = 0;
+            // Values 400 to 441; at width 100 their screen edges are rebuilt as pixels 31 and 32.
+            editor.Drag(MouseButtons.Left, 40, 10, 42, 10);
+            editor.Size = new Size(100, 255);
+
+            editor.colorMode = false;
+            editor.ClickAt(64, 55);
+
+            Assert.Equal(Color.Red.ToArgb() & 0xffffff, editor.TransferFunction[441].ToArgb() & 0xffffff);
+        }
+
+        [Fact]
         public void ColourRegionsAreAddedWidenedAndMoved()
         {
             Editor editor = new Editor();
