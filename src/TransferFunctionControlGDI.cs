@@ -383,6 +383,7 @@ namespace Volume_Visualization
 
 		private void CalculateHistogramImage()
 		{
+			if (histogramImage != null) histogramImage.Dispose();
 			histogramImage = new Bitmap(Width, Height);
 			// Square-root scaling keeps rare values visible. With histogramScaling 1, the tallest
 			// bin reaches the full height.
@@ -666,7 +667,11 @@ namespace Volume_Visualization
 					LinearGradientBrush lgbr = new LinearGradientBrush(new Point((int)colorPointsScreen[cp+1] - 1, 0), new Point((int)colorPointsScreen[cp+1] + cfr + 1, 0), Color.FromArgb(64, c), Color.FromArgb(0, c));
 					g.FillRectangle(lgbl, (int) colorPointsScreen[cp] - cfr, 0, cfr, Height);
 					g.FillRectangle(lgbr, (int) colorPointsScreen[cp+1], 0, cfr, Height);
+					lgbl.Dispose();
+					lgbr.Dispose();
 				}
+				b.Dispose();
+				bb.Dispose();
 			}
 
 			// TransferFunctionControlGDI-Curve connecting dots
