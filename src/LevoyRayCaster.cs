@@ -27,12 +27,12 @@ namespace Volume_Visualization
         protected override void renderNearest(Vector3 startPos, Vector3 xStep, Vector3 yStep)
         {
             // step along view direction
-            Vector3 novrót = xStep.cross(yStep);
-            novrót.normalize();
-            Vector3 viewDir = novrót;
+            Vector3 rayStep = xStep.cross(yStep);
+            rayStep.normalize();
+            Vector3 viewDir = rayStep;
             // The ray step is the unit view direction times m_stepSize. Ray parameters from
             // intersect and the distance counter are therefore counted in steps, not volume units.
-            novrót.scale(m_stepSize);
+            rayStep.scale(m_stepSize);
 
             // start writing at the first pixel of the output image
             int index = 0;
@@ -55,13 +55,13 @@ namespace Volume_Visualization
                     float firstHit, lastHit;
                     // Rays that miss the volume leave pixelColor black. pixelOpacity is not read
                     // on that path.
-                    if (m_vol.intersect(rayStart, novrót, out firstHit, out lastHit))
+                    if (m_vol.intersect(rayStart, rayStep, out firstHit, out lastHit))
                     {
                         // compute front-to-back compositing
                         float distance = lastHit - firstHit;
                         // Starting half a step past firstHit places the first sample inside the
                         // volume rather than on its boundary.
-                        Vector3 currentPos = rayStart + (firstHit + 0.5f) * novrót;
+                        Vector3 currentPos = rayStart + (firstHit + 0.5f) * rayStep;
                         pixelOpacity = 0.0f;
                         // Stops when fewer than one step remains, or when opacity reaches 0.99 and
                         // later samples could add almost nothing.
@@ -107,7 +107,7 @@ namespace Volume_Visualization
                                 // 1.
                                 pixelOpacity += (1 - pixelOpacity) * opacity_s;
                             }
-                            currentPos.add(novrót);
+                            currentPos.add(rayStep);
                             distance--;
                         }
                     }
@@ -135,10 +135,10 @@ namespace Volume_Visualization
         protected override void renderTrilinear(Vector3 startPos, Vector3 xStep, Vector3 yStep)
         {
             // step along view direction
-            Vector3 tmp = xStep.cross(yStep);
-            tmp.normalize();
-            Vector3 viewDir = tmp;
-            tmp.scale(m_stepSize);
+            Vector3 rayStep = xStep.cross(yStep);
+            rayStep.normalize();
+            Vector3 viewDir = rayStep;
+            rayStep.scale(m_stepSize);
 
             Vector3 planeStart = startPos;
             int index = 0;
@@ -156,13 +156,13 @@ namespace Volume_Visualization
                     float pixelOpacity;
                     // find volume intersection
                     float firstHit, lastHit;
-                    if (m_vol.intersect(rayStart, tmp, out firstHit, out lastHit))
+                    if (m_vol.intersect(rayStart, rayStep, out firstHit, out lastHit))
                     {
                         // compute front-to-back compositing
                         float distance = lastHit - firstHit;
                         // Starting half a step past firstHit places the first sample inside the
                         // volume rather than on its boundary.
-                        Vector3 currentPos = rayStart + (firstHit + 0.5f) * tmp;
+                        Vector3 currentPos = rayStart + (firstHit + 0.5f) * rayStep;
                         pixelOpacity = 0.0f;
                         // Stops when fewer than one step remains, or when opacity is nearly
                         // saturated.
@@ -197,7 +197,7 @@ namespace Volume_Visualization
                                 pixelColor.add(c_s);
                                 pixelOpacity += (1 - pixelOpacity) * opacity_s;
                             }
-                            currentPos.add(tmp);
+                            currentPos.add(rayStep);
                             distance--;
                         }
                     }
