@@ -122,9 +122,7 @@ namespace Volume_Visualization
             float mc = 1 - cos;
             float xmc = x * mc;
             float ymc = y * mc;
-            // Despite its name, this holds x*y*(1-cos), the shared off-diagonal term for the xy
-            // and yx entries.
-            float yymc = y * xmc;
+            float xymc = y * xmc;
             float zxmc = z * xmc;
             float zymc = z * ymc;
             float zs = z * sin;
@@ -132,10 +130,10 @@ namespace Volume_Visualization
             float ys = y * sin;
 
             elements[0, 0] = x * xmc + cos;
-            elements[0, 1] = yymc - zs;
+            elements[0, 1] = xymc - zs;
             elements[0, 2] = zxmc + ys;
             elements[0, 3] = 0;
-            elements[1, 0] = yymc + zs;
+            elements[1, 0] = xymc + zs;
             elements[1, 1] = y * ymc + cos;
             elements[1, 2] = zymc - xs;
             elements[1, 3] = 0;
@@ -168,7 +166,7 @@ namespace Volume_Visualization
             float mc = 1 - cos;
             float xmc = x * mc;
             float ymc = y * mc;
-            float yymc = y * xmc;
+            float xymc = y * xmc;
             float zxmc = z * xmc;
             float zymc = z * ymc;
             float zs = z * sin;
@@ -177,9 +175,9 @@ namespace Volume_Visualization
 
             float op00, op01, op02, op10, op11, op12, op20, op21, op22;
             op00 = x * xmc + cos;
-            op01 = yymc - zs;
+            op01 = xymc - zs;
             op02 = zxmc + ys;
-            op10 = yymc + zs;
+            op10 = xymc + zs;
             op11 = y * ymc + cos;
             op12 = zymc - xs;
             op20 = zxmc - ys;
@@ -222,7 +220,7 @@ namespace Volume_Visualization
             float mc = 1 - cos;
             float xmc = x * mc;
             float ymc = y * mc;
-            float yymc = y * xmc;
+            float xymc = y * xmc;
             float zxmc = z * xmc;
             float zymc = z * ymc;
             float zs = z * sin;
@@ -231,9 +229,9 @@ namespace Volume_Visualization
 
             float op00, op01, op02, op10, op11, op12, op20, op21, op22;
             op00 = x * xmc + cos;
-            op01 = yymc - zs;
+            op01 = xymc - zs;
             op02 = zxmc + ys;
-            op10 = yymc + zs;
+            op10 = xymc + zs;
             op11 = y * ymc + cos;
             op12 = zymc - xs;
             op20 = zxmc - ys;
