@@ -67,13 +67,13 @@ namespace Volume_Visualization
 		/// <summary>
 		/// Specifies the context menu (visible while in curve mode).
 		/// </summary>
-		private System.Windows.Forms.ContextMenu contextMenu1;
+		private System.Windows.Forms.ContextMenu contextMenuCurve;
 		/// <summary>
 		/// Specifies the context menu (visible while in color mode).
 		/// </summary>
-		private System.Windows.Forms.ContextMenu contextMenu2;
-		private System.Windows.Forms.MenuItem menuItem1;
-		private System.Windows.Forms.MenuItem menuItem2;
+		private System.Windows.Forms.ContextMenu contextMenuColor;
+		private System.Windows.Forms.MenuItem menuItemDeleteColorRegion;
+		private System.Windows.Forms.MenuItem menuItemSetColor;
 		private System.Windows.Forms.MenuItem menuItemDelete;
 
 		/// <summary>
@@ -604,15 +604,15 @@ namespace Volume_Visualization
 		/// </summary>
 		private void InitializeComponent()
 		{
-			this.contextMenu1 = new System.Windows.Forms.ContextMenu();
+			this.contextMenuCurve = new System.Windows.Forms.ContextMenu();
 			this.menuItemDelete = new System.Windows.Forms.MenuItem();
-			this.contextMenu2 = new System.Windows.Forms.ContextMenu();
-			this.menuItem1 = new System.Windows.Forms.MenuItem();
-			this.menuItem2 = new System.Windows.Forms.MenuItem();
+			this.contextMenuColor = new System.Windows.Forms.ContextMenu();
+			this.menuItemDeleteColorRegion = new System.Windows.Forms.MenuItem();
+			this.menuItemSetColor = new System.Windows.Forms.MenuItem();
 			// 
-			// contextMenu1
+			// contextMenuCurve
 			// 
-			this.contextMenu1.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+			this.contextMenuCurve.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
 																						 this.menuItemDelete});
 			// 
 			// menuItemDelete
@@ -621,20 +621,20 @@ namespace Volume_Visualization
 			this.menuItemDelete.Text = "Delete Point";
 			this.menuItemDelete.Click += new System.EventHandler(this.menuItemDelete_Click);
 			// 
-			// contextMenu2
+			// contextMenuColor
 			// 
-			this.contextMenu2.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
-																						 this.menuItem1,
-																						 this.menuItem2});
+			this.contextMenuColor.MenuItems.AddRange(new System.Windows.Forms.MenuItem[] {
+																						 this.menuItemDeleteColorRegion,
+																						 this.menuItemSetColor});
 			// 
-			// menuItem1
+			// menuItemDeleteColorRegion
 			// 
-			this.menuItem1.Index = 0;
-			this.menuItem1.Text = "Delete Color Region";
-			this.menuItem1.Click += new System.EventHandler(this.menuItem1_Click);
-			this.menuItem2.Index = 1;
-			this.menuItem2.Text = "Set to current color";
-			this.menuItem2.Click += new System.EventHandler(this.menuItem2_Click);
+			this.menuItemDeleteColorRegion.Index = 0;
+			this.menuItemDeleteColorRegion.Text = "Delete Color Region";
+			this.menuItemDeleteColorRegion.Click += new System.EventHandler(this.menuItemDeleteColorRegion_Click);
+			this.menuItemSetColor.Index = 1;
+			this.menuItemSetColor.Text = "Set to current color";
+			this.menuItemSetColor.Click += new System.EventHandler(this.menuItemSetColor_Click);
 			this.Cursor = Cursors.Cross;
 			Enabled = false;
 			Name = "TransferFunctionControlGDI";
@@ -765,7 +765,7 @@ namespace Volume_Visualization
 						else if (e.Button == MouseButtons.Right && i > 0 && i < curvePointsScreen.Count - 1)
 						{
 							setCurrentCurvePoint(i);
-							contextMenu1.Show(this, new Point(e.X, e.Y));
+							contextMenuCurve.Show(this, new Point(e.X, e.Y));
 						}
 						return;
 					}
@@ -795,7 +795,7 @@ namespace Volume_Visualization
 					{
 						// Both menu items read currentPointIndex as the region's left edge.
 						currentPointIndex = left;
-						contextMenu2.Show(this, new Point(e.X, e.Y));
+						contextMenuColor.Show(this, new Point(e.X, e.Y));
 					}
 					else if (e.Button == MouseButtons.Left && onEdge)
 					{
@@ -879,7 +879,7 @@ namespace Volume_Visualization
 			Invalidate();
 		}
 
-		private void menuItem1_Click(object sender, System.EventArgs e)
+		private void menuItemDeleteColorRegion_Click(object sender, System.EventArgs e)
 		{
 			// Removing at the same index twice takes out the left edge and then the right edge,
 			// which has shifted down into that slot.
@@ -892,7 +892,7 @@ namespace Volume_Visualization
 			Invalidate();
 		}
 
-		private void menuItem2_Click(object sender, System.EventArgs e)
+		private void menuItemSetColor_Click(object sender, System.EventArgs e)
 		{
 			colors[currentPointIndex/2] = currentColor;
 			updateTransferFunction();
