@@ -39,7 +39,7 @@ namespace Volume_Visualization
             Vector3 planeStart = startPos;
             // Progress is accumulated as a float so that fractional steps per row still add up.
             // For example, a Maximum of 100 over 400 rows gives 0.25 per row.
-            float progressStepSize = (float)m_progress.Maximum / (float)m_dimension;
+            float progressStepSize = (float)m_progress.Maximum / m_dimension;
             float progressAccum = 0.0f;
 
             // trace rays from the camera into the volume
@@ -86,7 +86,7 @@ namespace Volume_Visualization
 
                                 // For example, alpha 128, f_gt 1 and a step size of 0.5 give about
                                 // 0.502 * 0.5 = 0.251.
-                                float opacity_s = ((float)sampleColor.A / 255.0f) * f_gt * m_stepSize;
+                                float opacity_s = (sampleColor.A / 255.0f) * f_gt * m_stepSize;
                                 // The absolute value shades surfaces the same whichever way the
                                 // gradient points relative to the view.
                                 float dotval = Math.Abs(viewDir.dot(gradient));
@@ -142,7 +142,7 @@ namespace Volume_Visualization
 
             Vector3 planeStart = startPos;
             int index = 0;
-            float progressStepSize = (float)m_progress.Maximum / (float)m_dimension;
+            float progressStepSize = (float)m_progress.Maximum / m_dimension;
             float progressAccum = 0.0f;
 
             // trace rays from the camera into the volume
@@ -182,7 +182,7 @@ namespace Volume_Visualization
                                     f_gt = 1.0f;
                                 }
 
-                                float opacity_s = ((float)sampleColor.A / 255.0f) * f_gt * m_stepSize;
+                                float opacity_s = (sampleColor.A / 255.0f) * f_gt * m_stepSize;
                                 float dotval = Math.Abs(viewDir.dot(gradient));
                                 Vector3 c_s = new Vector3(sampleColor.R, sampleColor.G, sampleColor.B);
                                 // determine the sample color with phong shading

@@ -174,8 +174,8 @@ namespace Volume_Visualization
                     break;
             }
 
-            float x_ratio = (float) winWidth / (float) width;
-            float y_ratio = (float) winHeight / (float) height;
+            float x_ratio = (float) winWidth / width;
+            float y_ratio = (float) winHeight / height;
             // The smaller ratio fits the whole slice inside the window without distorting its
             // aspect.
             float ratio = Math.Min(x_ratio, y_ratio);

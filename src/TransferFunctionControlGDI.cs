@@ -194,7 +194,7 @@ namespace Volume_Visualization
 		/// </summary>
 		private Point ScreenToValues(Point point) 
 		{
-			point.X = (int) ((double) densityRange / Math.Pow(Width, 2) * Math.Pow((double) point.X, 2));
+			point.X = (int) (densityRange / Math.Pow(Width, 2) * Math.Pow(point.X, 2));
 			point.Y = 255 - (int) Math.Round(255.0f / Height * point.Y);
 			return point;
 		}
@@ -204,14 +204,14 @@ namespace Volume_Visualization
 		/// </summary>
 		private Point ValuesToScreen(Point point) 
 		{
-			point.X = (int) ((float) Width / Math.Sqrt(densityRange) * Math.Sqrt(point.X));
+			point.X = (int) (Width / Math.Sqrt(densityRange) * Math.Sqrt(point.X));
 			point.Y = (int) Math.Round((Height / 255.0f) * (255 - point.Y));
 			return point;
 		}
 
 		private int ScreenToValues(int colorPoint) 
 		{
-			return (int) ((double) densityRange / Math.Pow(Width, 2) * Math.Pow((double) colorPoint, 2));
+			return (int) (densityRange / Math.Pow(Width, 2) * Math.Pow(colorPoint, 2));
 		}
 
 		private int ValuesToScreen(int colorPoint) 
@@ -432,7 +432,7 @@ namespace Volume_Visualization
 					Point previous = (Point) curvePoints[trPoint-1];
 					if (trEnd < current.X && trEnd > previous.X) 
 					{
-						float alpha = (float)(trEnd - previous.X) / (float)(current.X - previous.X);
+						float alpha = (float)(trEnd - previous.X) / (current.X - previous.X);
 						// For example, previous (0,0) and current (100,200) at sample 25 give
 						// alpha 0.25 and opacity 50.
 						tr_function[trEnd] = (int)(alpha * current.Y + (1.0f-alpha) * previous.Y);

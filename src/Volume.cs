@@ -114,7 +114,7 @@ namespace Volume_Visualization
         {
             FileStream inputFile = new System.IO.FileStream(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read);
             BinaryReader inputReader = new System.IO.BinaryReader(inputFile);
-            int byteCount = (int)(inputFile.Length);
+            int byteCount = (int)inputFile.Length;
 
             if (byteCount < 6)
             {
@@ -122,9 +122,9 @@ namespace Volume_Visualization
                 return false;
             }
 
-            int xDim = (int)inputReader.ReadUInt16();
-            int yDim = (int)inputReader.ReadUInt16();
-            int zDim = (int)inputReader.ReadUInt16();
+            int xDim = inputReader.ReadUInt16();
+            int yDim = inputReader.ReadUInt16();
+            int zDim = inputReader.ReadUInt16();
             // Six header bytes plus two bytes per sample; for 2x3x4 that is (24 + 3) * 2 = 54
             // bytes. Any other file length rejects the file and leaves the volume as it was.
             if (byteCount != ((xDim * yDim * zDim + 3) << 1))
@@ -139,7 +139,7 @@ namespace Volume_Visualization
 
             // Progress advances once per z slice, reaches Maximum after the last slice, and is
             // then reset to zero.
-            float stepSize = (float)(m_progress.Maximum) / (float)(m_zDim);
+            float stepSize = (float)m_progress.Maximum / m_zDim;
             float progress = 0;
 
             m_data = new ushort[m_zDim, m_yDim, m_xDim];
@@ -264,7 +264,7 @@ namespace Volume_Visualization
             // by it.
             m_maxGradientMagnitude = 0;
 
-            float stepSize = (float)(m_progress.Maximum) / (float)(m_zDim);
+            float stepSize = (float)m_progress.Maximum / m_zDim;
             float progress = 0;
 
             for (int k = 0; k < m_zDim; k++)
