@@ -594,7 +594,7 @@ namespace Volume_Visualization
 			base.Dispose( disposing );
 		}
 
-		#region Code from Visual Studio depictions
+		#region Code from the Visual Studio designer
 
 		#region Component Designer generated code
 
@@ -674,7 +674,7 @@ namespace Volume_Visualization
 				bb.Dispose();
 			}
 
-			// TransferFunctionControlGDI-Curve connecting dots
+			// curve connecting dots
 			for (int i = 1; i < curvePointsScreen.Count; i++) 
 				g.DrawLine(Pens.Black, (Point) curvePointsScreen[i-1], (Point) curvePointsScreen[i]);
 
